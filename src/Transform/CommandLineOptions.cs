@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using CommandLine;
+using CommandLine.Text;
 using System.IO;
 
 namespace Transform

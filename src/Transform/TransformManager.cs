@@ -103,6 +103,7 @@ namespace Transform
             {
                 if (_opt.verbose)
                     Util.log("無檔案");
+                finalize();
             }
         }
 
@@ -192,9 +193,8 @@ namespace Transform
             c.FormatWnum = myNum;
             c.printFile();
             c.test01();
-            // finalize runs right after one job is queued. That stops the timer and restores the
-            // printer, so the timer enabled below belongs to a disposed instance.
-            finalize();
+            t = new Thread(_transformer.printToPDF);
+            t.Start();
             try
             {
                 timer.Enabled = true;
@@ -210,6 +210,8 @@ namespace Transform
         private void init()
         {
             c = new clsCreator();
+            c.eReady += _pdfCreator_eReady;
+            c.eError += _pdfCreator_eError;
             Util.log("建立PDFCreator處理類別");
             //建立timer 物件檢查是否有轉檔遺失
             if (timer != null)
@@ -256,8 +258,6 @@ namespace Transform
                 {
                     Util.KillAllProcesses(_transformer.exeName());           
                 }
-                // t is never assigned in this class, so this line throws a NullReferenceException
-                // on the timer thread before the failure is handled.
                 t.Abort();
                 Util.log("檔案【" + _allFiles[_currentFileIndex] + "】轉置失敗");
                 deleteTempFile();

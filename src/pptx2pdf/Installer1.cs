@@ -86,11 +86,9 @@ namespace pptx2pdf
                                     {
                                     }
                                     installSoftware(softwareList[softwareIndex]);
+                                    productRegistryKey.Close();
+                                    productRegistryKey = applicationRegistryKey.OpenSubKey(productKeyList[pkindex]);
                                 }
-                                // This second check re-reads DisplayVersion from the registry key
-                                // opened before the uninstall, so finded stays false after a
-                                // replacement. The !finded branch below then runs the setup a
-                                // second time.
                                 if (productRegistryKey.GetValue("DisplayVersion").ToString() == "1.2.2")
                                 {
                                     finded = true;
