@@ -17,7 +17,7 @@ namespace pptx2pdf.Tests
     /// setup stand-in run once and a printer "Office" as the default before each run. The printers
     /// live in this user's Mono registry, which the programs share with the tests.
     /// </summary>
-    public abstract class Run
+    public abstract class Run : IDisposable
     {
         protected static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         protected readonly string Dir = Path.Combine(Path.GetTempPath(), "pptx2pdf-" + Guid.NewGuid().ToString("N"));
@@ -34,6 +34,11 @@ namespace pptx2pdf.Tests
                 devices.SetValue("Office", "winspool,Ne01:");
             using (RegistryKey windows = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Windows"))
                 windows.SetValue("Device", "Office,winspool,Ne01:");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Dir, true);
         }
 
         protected static string DefaultPrinter()
