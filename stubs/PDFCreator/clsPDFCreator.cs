@@ -66,7 +66,6 @@ namespace PDFCreator
 
         public bool cPrinterStop
         {
-            get { lock (jobs) return printerStop; }
             set
             {
                 lock (jobs)
