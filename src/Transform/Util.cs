@@ -59,20 +59,20 @@ namespace Transform
         public static String logFile = "";
 
         /// <summary>
-        /// A process that can't be killed throws, and the shared catch then skips every process
-        /// after it.
+        /// A process that can't be killed is skipped, and the ones after it are still killed.
         /// </summary>
         public static void KillAllProcesses(string name)
         {
-            try
+            foreach (Process p in Process.GetProcessesByName(name))
             {
-                foreach (Process p in Process.GetProcessesByName(name))
+                try
                 {
                     p.Kill();
                 }
-            }catch
-            {
+                catch
+                {
                 }
+            }
         }
         static public void log(string str)
         {          
@@ -99,7 +99,7 @@ namespace Transform
         static public string CleanInput(string strIn)
         {
             // Replace invalid characters with empty strings.
-            return System.Text.RegularExpressions.Regex.Replace(strIn, @"[^\w\:.@-\\()-_ {}[]$#@!~%]", "");
+            return System.Text.RegularExpressions.Regex.Replace(strIn, @"[^\w\:.@\-\\()\-_ {}\[\]$#@!~%]", "");
         }
 
         static public CommandLineOptions handleOption(string[] args,

@@ -77,10 +77,9 @@ namespace pptx2pdf
                                         };
                                         p1.Start();
 
-                                        // Console.Read blocks until a key is pressed, so the
-                                        // uninstaller gets time to run before the bundled setup
-                                        // starts.
-                                        Console.Read();
+                                        // WaitForExit blocks until the uninstaller ends, so the
+                                        // bundled setup starts only after it.
+                                        p1.WaitForExit();
                                     }
                                     catch (Exception exex)
                                     {
@@ -98,7 +97,9 @@ namespace pptx2pdf
                                 // first matching entry, so duplicate entries are never looked at.
                                 pkindex = productKeyList.Length;//不需要再用for迴圈繼續遍尋
                             }
+                            productRegistryKey.Close();
                         }
+                        applicationRegistryKey.Close();
                         if (!finded)
                         {
                             installSoftware(softwareList[softwareIndex]);
@@ -143,7 +144,7 @@ namespace pptx2pdf
             }
             catch (Exception exex)
             {
-
+                throw new InstallException(exex.Message, exex);
             }
 
         }
