@@ -62,7 +62,7 @@ namespace Transform
             //刪除原來檔名之副檔名，再加上副檔名副檔名
             string outputFile = filename;
             string fileName = Path.GetFileName(outputFile);
-            string file = getFileNameNoExtendtion(outputFile) ;
+            string file = getFileNameNoExtension(outputFile) ;
             FileInfo fi = new FileInfo(outputFile);
             // Output name example: with C:\a\deck.pdf, file is C:\a\deck and the extension adds
             // "pdf", giving C:\a\deckpdf. Appending "%d.jpg" then gives C:\a\deckpdf1.jpg and so
@@ -71,12 +71,12 @@ namespace Transform
 
             outputFile += "%d.jpg";
 
-            PrecessJob(InputFile, false, outputFile, Arguments);
+            ProcessJob(InputFile, false, outputFile, Arguments);
             return retVal;
 
         }
 
-        private IList<string> PrecessJob(string InputFile, bool deletePDF, string filename, string Arguments)
+        private IList<string> ProcessJob(string InputFile, bool deletePDF, string filename, string Arguments)
         {
             string GsPath = @"C:\Program Files (x86)\gs\gs9.00\bin";
             IList<string> results = new List<string>();
@@ -104,7 +104,7 @@ namespace Transform
         }
 
         //刪除副檔名如TIF縮圖(1:GIF縮圖檔名)->TIF縮圖檔名
-        public string getFileNameNoExtendtion(string fileName)
+        public string getFileNameNoExtension(string fileName)
         {
             int start = 0;
             int end = fileName.LastIndexOf(@".");

@@ -52,7 +52,7 @@ namespace pptx2pdf
                             .OpenSubKey("Uninstall");
 
                         string[] productKeyList = applicationRegistryKey.GetSubKeyNames();
-                        bool finded = false;
+                        bool found = false;
 
                         string msg = "";
                         string applicationName = "PDFCreator";
@@ -90,7 +90,7 @@ namespace pptx2pdf
                                 }
                                 if (productRegistryKey.GetValue("DisplayVersion").ToString() == "1.2.2")
                                 {
-                                    finded = true;
+                                    found = true;
                                 }
 
                                 // Setting the loop counter past the end stops the scan at the
@@ -100,7 +100,7 @@ namespace pptx2pdf
                             productRegistryKey.Close();
                         }
                         applicationRegistryKey.Close();
-                        if (!finded)
+                        if (!found)
                         {
                             installSoftware(softwareList[softwareIndex]);
                         }
@@ -154,22 +154,22 @@ namespace pptx2pdf
         }
 
         /// <summary>
-        /// When seatchType is true, this searches the machine-wide MSI product data under
+        /// When searchType is true, this searches the machine-wide MSI product data under
         /// InstallProperties; when false, it searches the Uninstall list. A match is any
         /// DisplayName that starts with ApplicationName.
         /// </summary>
-        private static bool searchProducts(string ApplicationName, bool seatchType)
+        private static bool searchProducts(string ApplicationName, bool searchType)
         {
             RegistryKey searchRegistry = null;
             string[] productKeyList;
-            if (seatchType)
+            if (searchType)
                 searchRegistry = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Installer").OpenSubKey("UserData").OpenSubKey("S-1-5-18").OpenSubKey("Products");
             else
                 searchRegistry = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
 
 
             productKeyList = searchRegistry.GetSubKeyNames();
-            bool finded = false;
+            bool found = false;
             for (int pkindex = 0; pkindex < productKeyList.Length; pkindex++)
             {
                 // The try skips subkeys that can't be opened or have no InstallProperties, so one
@@ -177,14 +177,14 @@ namespace pptx2pdf
                 try
                 {
                     RegistryKey productRegistryKey = null;
-                    if (seatchType)
+                    if (searchType)
                         productRegistryKey = searchRegistry.OpenSubKey(productKeyList[pkindex]).OpenSubKey("InstallProperties");
                     else
                         productRegistryKey = searchRegistry.OpenSubKey(productKeyList[pkindex]);
 
                     if (productRegistryKey.GetValue("DisplayName") != null && productRegistryKey.GetValue("DisplayName").ToString().StartsWith(ApplicationName))
                     {
-                        finded = true;
+                        found = true;
                         pkindex = productKeyList.Length;//不需要再用for迴圈繼續遍尋
                     }
                 }
@@ -193,7 +193,7 @@ namespace pptx2pdf
 
                 }
             }
-            return finded;
+            return found;
         }
         protected override void Dispose(bool disposing)
         {
