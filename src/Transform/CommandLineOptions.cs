@@ -103,9 +103,7 @@ namespace Transform
             help.AddPreOptionsLine(string.Format("            {0} -l C:\\{0}.log -v -f pdf -t 120 C:\\{1}file.{1}", toolName, formatExtension));
             help.AddPreOptionsLine(string.Format("            {0} -l C:\\{0}.log -v -f pdfa -t 120 C:\\{1}file.{1}", toolName, formatExtension));
             help.AddOptions(this);
-            string s = (string)help;
-
-            return s;
+            return help;
         }
 
         public string headingInfo = "";

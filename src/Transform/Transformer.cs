@@ -61,7 +61,6 @@ namespace Transform
 
             //刪除原來檔名之副檔名，再加上副檔名副檔名
             string outputFile = filename;
-            string fileName = Path.GetFileName(outputFile);
             string file = getFileNameNoExtension(outputFile) ;
             FileInfo fi = new FileInfo(outputFile);
             // Output name example: with C:\a\deck.pdf, file is C:\a\deck and the extension adds
@@ -106,10 +105,9 @@ namespace Transform
         //刪除副檔名如TIF縮圖(1:GIF縮圖檔名)->TIF縮圖檔名
         public string getFileNameNoExtension(string fileName)
         {
-            int start = 0;
             int end = fileName.LastIndexOf(@".");
             // A name with no dot makes LastIndexOf return -1, and Substring then throws.
-            return fileName.Substring(start, end);
+            return fileName.Substring(0, end);
         }
     }
 }

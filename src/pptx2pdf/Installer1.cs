@@ -81,7 +81,7 @@ namespace pptx2pdf
                                         // bundled setup starts only after it.
                                         p1.WaitForExit();
                                     }
-                                    catch (Exception exex)
+                                    catch
                                     {
                                     }
                                     installSoftware(softwareList[softwareIndex]);
@@ -188,7 +188,7 @@ namespace pptx2pdf
                         pkindex = productKeyList.Length;//不需要再用for迴圈繼續遍尋
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
 
                 }
