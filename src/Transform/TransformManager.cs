@@ -175,19 +175,19 @@ namespace Transform
             switch (_opt.format.ToUpper())
             {
                 case "PDF":
-                    myNum = 0;
+                    myNum = (int)Transformer.Format.PDF;
                     break;
                 case "PDFA":
-                    myNum = 9;
+                    myNum = (int)Transformer.Format.PDFA;
                     break;
                 case "JPG":
-                    myNum = 2;
+                    myNum = (int)Transformer.Format.JPEG;
                     break;
                 case "TIF":
                     myNum = 1;
                     break;
                 default:
-                    myNum = 0;
+                    myNum = (int)Transformer.Format.PDF;
                     break;
             };
             c.FormatWnum = myNum;

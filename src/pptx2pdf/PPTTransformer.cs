@@ -30,19 +30,19 @@ namespace pptx2pdf
             switch(option.ToUpper())
             {
                 case "PDF":
-                    myNum = 0;
+                    myNum = (int)Format.PDF;
                     break;
                 case "PDFA":
-                    myNum = 9;
+                    myNum = (int)Format.PDFA;
                     break;
                 case "JPG":
-                    myNum = 2;
+                    myNum = (int)Format.JPEG;
                     break;
                 case "TIF":
                     myNum = 1;
                     break;
                 default:
-                    myNum = 0;
+                    myNum = (int)Format.PDF;
                     break;
             };
             c.FormatWnum =myNum;
