@@ -51,7 +51,7 @@ namespace Creator
         /// <summary>
         /// 釋放PDFCreator印表機，讓它接收列印工作
         /// </summary>
-        public void test01()
+        public void releasePrinter()
         {
             _PDFCreator.cPrinterStop = false;
         }

@@ -171,28 +171,28 @@ namespace Transform
             c.SourceFile = _transformer.sourceFile;
             c.TargetFile = _transformer.outputFile; //目標檔為空，則使用PDFCreator的預設存檔路徑與檔名
 
-            int myNum = 0;
+            int formatNumber = 0;
             switch (_opt.format.ToUpper())
             {
                 case "PDF":
-                    myNum = (int)Transformer.Format.PDF;
+                    formatNumber = (int)Transformer.Format.PDF;
                     break;
                 case "PDFA":
-                    myNum = (int)Transformer.Format.PDFA;
+                    formatNumber = (int)Transformer.Format.PDFA;
                     break;
                 case "JPG":
-                    myNum = (int)Transformer.Format.JPEG;
+                    formatNumber = (int)Transformer.Format.JPEG;
                     break;
                 case "TIF":
-                    myNum = 1;
+                    formatNumber = 1;
                     break;
                 default:
-                    myNum = (int)Transformer.Format.PDF;
+                    formatNumber = (int)Transformer.Format.PDF;
                     break;
             };
-            c.FormatWnum = myNum;
+            c.FormatWnum = formatNumber;
             c.printFile();
-            c.test01();
+            c.releasePrinter();
             t = new Thread(_transformer.printToPDF);
             t.Start();
             try

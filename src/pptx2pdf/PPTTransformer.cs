@@ -23,31 +23,31 @@ namespace pptx2pdf
             c = new Creator.clsCreator();
             c.SourceFile = sourceFile;
             c.TargetFile = outputFile; //目標檔為空，則使用PDFCreator的預設存檔路徑與檔名
-            int myNum = 0;
+            int formatNumber = 0;
 
             // The values are PDFCreator output format numbers: PDF is 0, PDFA is 9, JPG is 2 and
             // TIF is 1. An unknown format falls back to PDF.
             switch(option.ToUpper())
             {
                 case "PDF":
-                    myNum = (int)Format.PDF;
+                    formatNumber = (int)Format.PDF;
                     break;
                 case "PDFA":
-                    myNum = (int)Format.PDFA;
+                    formatNumber = (int)Format.PDFA;
                     break;
                 case "JPG":
-                    myNum = (int)Format.JPEG;
+                    formatNumber = (int)Format.JPEG;
                     break;
                 case "TIF":
-                    myNum = 1;
+                    formatNumber = 1;
                     break;
                 default:
-                    myNum = (int)Format.PDF;
+                    formatNumber = (int)Format.PDF;
                     break;
             };
-            c.FormatWnum =myNum;
+            c.FormatWnum =formatNumber;
             c.printFile();
-            c.test01();
+            c.releasePrinter();
             // The copy is the file PowerPoint opens and labels, so the source file itself is never
             // changed. File.Copy throws if _tempSourceFile already exists.
             System.IO.File.Copy(sourceFile, _tempSourceFile);
